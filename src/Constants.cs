@@ -14,8 +14,8 @@ namespace FileUtilityDLL
         /// <summary>
         /// Fixed staging folders; FileSender deletes every file in them.
         /// </summary>
-        public const string SamaTempDir = @"D:\to sama";
-        public const string GCCTempDir = @"D:\to gcc";
+        public const string SamaTempDir = @"D:/to sama";
+        public const string GCCTempDir = @"D:/to gcc";
         
     }
 }

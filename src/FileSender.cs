@@ -90,7 +90,7 @@ namespace FileUtilityDLL
         private static void ConvertGCCFiles()
         {
 
-            string[] allFiles = Directory.GetFiles(Constants.GCCTempDir, Constants.GCCFilePattern);
+            string[] allFiles = Directory.GetFiles(Constants.GCCTempDir, Constants.GCCFilePattern.ToLower());
 
             object missing = System.Reflection.Missing.Value;
             object readOnly = false;
