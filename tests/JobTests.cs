@@ -78,7 +78,9 @@ namespace FileUtilityDLL.Tests
 
         string[] Sent(string folder)
         {
-            return Array.ConvertAll(Directory.GetFiles(Path.Combine(root, folder)), Path.GetFileName);
+            string[] names = Array.ConvertAll(Directory.GetFiles(Path.Combine(root, folder)), Path.GetFileName);
+            Array.Sort(names, StringComparer.Ordinal);
+            return names;
         }
 
         [Fact]
