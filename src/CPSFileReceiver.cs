@@ -58,6 +58,8 @@ namespace FileUtilityDLL
         {
             CreateBatchFile(this.hostName, this.userName, this.userPassword, this.CPSremotepath, _localDir, _file_name);
             CMDSendFiles();
+            // The script holds the password, so it is deleted once ftp has ended.
+            File.Delete(_localDir + "\\FTPScript.bat");
         }
         #endregion
 
@@ -111,7 +113,7 @@ namespace FileUtilityDLL
             processStartInfo.RedirectStandardInput = false;
             processStartInfo.RedirectStandardOutput = true;
             processStartInfo.WorkingDirectory = _localDir;
-            processStartInfo.Arguments = "/K ftp -i -s:FTPScript.bat";
+            processStartInfo.Arguments = "/C ftp -i -s:FTPScript.bat";
             ftpProcess = Process.Start(processStartInfo);
             StreamReader sr = ftpProcess.StandardOutput;
             // Output is drained line by line so a full output buffer cannot stall ftp; the loop
@@ -120,6 +122,7 @@ namespace FileUtilityDLL
             {
                 sr.ReadLine();
             } while (ftpProcess.HasExited == false);            
+            ftpProcess.Close();
         }
         #endregion   
 

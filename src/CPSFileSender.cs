@@ -57,6 +57,8 @@ namespace FileUtilityDLL
         {
             CreateBatchFile(this.hostName, this.userName, this.userPassword, this.CPSremotepath, _localDir, _file_name);
             CMDSendFiles();
+            // The script holds the password, so it is deleted once ftp has ended.
+            File.Delete(_localDir + "\\FTPScript.bat");
         }
         #endregion
 
@@ -91,12 +93,15 @@ namespace FileUtilityDLL
             // The working directory must be the folder holding FTPScript.bat, as the ftp command
             // names it without a path.
             processStartInfo.WorkingDirectory = _localDir;
-            processStartInfo.Arguments = "/K ftp -i -s:FTPScript.bat";
+            processStartInfo.Arguments = "/C ftp -i -s:FTPScript.bat";
             ftpProcess = Process.Start(processStartInfo);
 
             StreamReader sr = ftpProcess.StandardOutput;
-            // Only a fixed ten-second wait; nothing checks the ftp result.
-            System.Threading.Thread.Sleep(10000);
+            // Returns once ftp and the shell have ended, with no check of the ftp result;
+            // the output is read so a full pipe cannot stall them.
+            sr.ReadToEnd();
+            ftpProcess.WaitForExit();
+            ftpProcess.Close();
         }
         #endregion
 

@@ -55,8 +55,7 @@ namespace FileUtilityDLL
             // must hold nothing else the caller wants kept.
             PrepareSamaFiles();
             SendSamaFiles();
-            // Cleanup runs after a fixed wait in CMDSendFiles, not after the transfer is
-            // confirmed; an upload still running at that point may lose files.
+            // Cleanup runs once CMDSendFiles has seen ftp end.
             CleanTempFiles(Constants.SamaTempDir);
 
             PrepareGCCFiles();
@@ -115,6 +114,7 @@ namespace FileUtilityDLL
                 // selects.
                 lfn = (Constants.GCCTempDir + "\\") + db.Substring(0, db.Length - 4).ToLower() + "-t.txt";
                 ofn = cf;
+                doc = null;
                 
                 try
                 {                    
@@ -124,7 +124,9 @@ namespace FileUtilityDLL
                 catch (Exception ex)
                 {
                     // The instance is quit before rethrowing so a failed file does not leave the
-                    // word processor running; the remaining files are not converted.
+                    // word processor running; the remaining files are not converted. Quit closes
+                    // the document unsaved, so it is not closed again and its source is kept.
+                    doc = null;
                     wordDoc.Quit(ref docvar, ref missing, ref missing);
                     throw new Exception("There was a problem opening " + db + " error:" + ex.ToString());
                 }
@@ -133,7 +135,7 @@ namespace FileUtilityDLL
                     if (doc != null)
                     {
                         doc.Close(ref docvar, ref missing, ref missing);
-                        // The source .rtf is deleted only once a document has opened, so only the
+                        // The source .rtf is deleted only once it has been converted, so only the
                         // converted text stays in the folder.
                         File.Delete(cf);
                     }
@@ -215,15 +217,17 @@ namespace FileUtilityDLL
             processStartInfo.RedirectStandardInput = false;
             processStartInfo.RedirectStandardOutput = true;
             processStartInfo.WorkingDirectory = pLocalPath;
-            // "-i" turns off per-file prompts so mput runs unattended; "/K" keeps the shell open
-            // after ftp ends.
-            processStartInfo.Arguments = "/K ftp -i -s:FTPScript.bat";
+            // "-i" turns off per-file prompts so mput runs unattended; "/C" ends the shell when
+            // ftp ends.
+            processStartInfo.Arguments = "/C ftp -i -s:FTPScript.bat";
             ftpProcess = Process.Start(processStartInfo);
 
             StreamReader sr = ftpProcess.StandardOutput;
-            // The wait is a fixed 100 seconds, the only thing holding back cleanup until the
-            // upload has had time to run.
-            System.Threading.Thread.Sleep(100000);  //即时传输GCC文件的ftp命令，增加执行时间
+            // Returns once ftp and the shell have ended; the output is read so a full pipe cannot
+            // stall them.
+            sr.ReadToEnd();
+            ftpProcess.WaitForExit();
+            ftpProcess.Close();
         }
 
         #endregion        

@@ -64,6 +64,8 @@ namespace FileUtilityDLL
             // The working directory used is _localDir, where the script was written; the argument
             // is not used.
             CMDSendFiles(Constants.SamaTempDir);
+            // The script holds the password, so it is deleted once ftp has ended.
+            File.Delete(_localDir + "\\FTPScript.bat");
         }
         #endregion
 
@@ -98,12 +100,15 @@ namespace FileUtilityDLL
             processStartInfo.RedirectStandardInput = false;
             processStartInfo.RedirectStandardOutput = true;
             processStartInfo.WorkingDirectory = _localDir;
-            processStartInfo.Arguments = "/K ftp -i -s:FTPScript.bat";
+            processStartInfo.Arguments = "/C ftp -i -s:FTPScript.bat";
             ftpProcess = Process.Start(processStartInfo);
 
             StreamReader sr = ftpProcess.StandardOutput;
-            // Returns after a fixed ten seconds whether or not the upload has finished.
-            System.Threading.Thread.Sleep(10000);
+            // Returns once ftp and the shell have ended; the output is read so a full pipe cannot
+            // stall them.
+            sr.ReadToEnd();
+            ftpProcess.WaitForExit();
+            ftpProcess.Close();
         }
 
         #endregion

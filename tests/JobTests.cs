@@ -106,11 +106,29 @@ namespace FileUtilityDLL.Tests
         }
 
         [Fact]
+        public void FileSenderKeepsAGccReportThatWordCannotOpen()
+        {
+            // The reports are converted in the order the staging folder lists them, so that order
+            // is found first; the second one is not RTF and does not open.
+            string[] staged = { "D:/to gcc/gccrpt1b.ncbb.xxx.rtf", "D:/to gcc/gccrpt2b.ncbb.xxx.rtf" };
+            Array.ForEach(staged, name => File.WriteAllText(name, ""));
+            staged = Directory.GetFiles("D:/to gcc");
+            Array.ForEach(staged, File.Delete);
+            Local(Path.GetFileName(staged[0]).Replace("ncbb", "NCBB"), @"{\rtf1\ansi\pard Daily report\par}");
+            Local(Path.GetFileName(staged[1]).Replace("ncbb", "NCBB"), "not a report\n");
+
+            Assert.ThrowsAny<Exception>(() => new FileSender(local));
+
+            Assert.True(File.Exists(staged[1]));
+        }
+
+        [Fact]
         public void CPSFileSenderUploadsTheNamedFile()
         {
             new CPSFileSender(local, Local("cps.txt", "to cps\n"));
 
             Assert.Equal("to cps\n", File.ReadAllText(Path.Combine(root, "cps", "cps.txt")));
+            Assert.False(File.Exists(Path.Combine(local, "FTPScript.bat")));
         }
 
         [Fact]
@@ -119,6 +137,7 @@ namespace FileUtilityDLL.Tests
             new TerminalFileSender(local, Local("terminal.txt", "to terminal\n"));
 
             Assert.Equal("to terminal\n", File.ReadAllText(Path.Combine(root, "terminal", "terminal.txt")));
+            Assert.False(File.Exists(Path.Combine(local, "FTPScript.bat")));
         }
 
         [Fact]
@@ -131,6 +150,7 @@ namespace FileUtilityDLL.Tests
 
             Assert.Equal("from cps", File.ReadAllText(Path.Combine(local, "back.txt")).TrimEnd());
             Assert.False(File.Exists(Path.Combine(local, "back.txttemp")));
+            Assert.False(File.Exists(Path.Combine(local, "FTPScript.bat")));
         }
 
         [Fact]
