@@ -94,32 +94,32 @@ namespace FileUtilityDLL
             object missing = System.Reflection.Missing.Value;
             object readOnly = false;
             object isVisible = false;
-            object docvar = false;
-            object trueObj = true;
+            object saveChanges = false;
+            object insertLineBreaks = true;
 
             object ofmt = Microsoft.Office.Interop.Word.WdSaveFormat.wdFormatDOSText;
             // One word processor instance serves every file and is quit after the loop or on the
             // first failure.
-            Microsoft.Office.Interop.Word.ApplicationClass wordDoc = new Microsoft.Office.Interop.Word.ApplicationClass();
+            Microsoft.Office.Interop.Word.ApplicationClass wordApp = new Microsoft.Office.Interop.Word.ApplicationClass();
 
             Microsoft.Office.Interop.Word.Document doc = null;
-            string db;
-            object lfn, ofn;
+            string fileName;
+            object textFileName, rtfFileName;
 
             foreach (string cf in allFiles)
             {
-                db = Path.GetFileName(cf);
+                fileName = Path.GetFileName(cf);
                 // The last four characters are dropped, so "gccrpt1b.ncbb.x.rtf" becomes
                 // "gccrpt1b.ncbb.x-t.txt". That "-t.txt" suffix is what the GCC upload pattern
                 // selects.
-                lfn = (Constants.GCCTempDir + "\\") + db.Substring(0, db.Length - 4).ToLower() + "-t.txt";
-                ofn = cf;
+                textFileName = Constants.GCCTempDir + "\\" + fileName.Substring(0, fileName.Length - 4).ToLower() + "-t.txt";
+                rtfFileName = cf;
                 doc = null;
                 
                 try
                 {                    
-                    doc = wordDoc.Documents.Open(ref ofn, ref missing, ref readOnly, ref missing, ref missing, ref missing, ref missing, ref missing, ref missing, ref missing, ref missing, ref isVisible, ref missing, ref missing, ref missing, ref missing);                    
-                    doc.SaveAs(ref lfn, ref ofmt, ref missing, ref missing, ref missing, ref missing, ref missing, ref missing, ref missing, ref missing, ref missing, ref missing, ref trueObj, ref missing, ref missing, ref missing);                    
+                    doc = wordApp.Documents.Open(ref rtfFileName, ref missing, ref readOnly, ref missing, ref missing, ref missing, ref missing, ref missing, ref missing, ref missing, ref missing, ref isVisible, ref missing, ref missing, ref missing, ref missing);                    
+                    doc.SaveAs(ref textFileName, ref ofmt, ref missing, ref missing, ref missing, ref missing, ref missing, ref missing, ref missing, ref missing, ref missing, ref missing, ref insertLineBreaks, ref missing, ref missing, ref missing);                    
                 }
                 catch (Exception ex)
                 {
@@ -127,14 +127,14 @@ namespace FileUtilityDLL
                     // word processor running; the remaining files are not converted. Quit closes
                     // the document unsaved, so it is not closed again and its source is kept.
                     doc = null;
-                    wordDoc.Quit(ref docvar, ref missing, ref missing);
-                    throw new Exception("There was a problem opening " + db + " error:" + ex.ToString());
+                    wordApp.Quit(ref saveChanges, ref missing, ref missing);
+                    throw new Exception("There was a problem opening " + fileName + " error:" + ex.ToString());
                 }
                 finally
                 {
                     if (doc != null)
                     {
-                        doc.Close(ref docvar, ref missing, ref missing);
+                        doc.Close(ref saveChanges, ref missing, ref missing);
                         // The source .rtf is deleted only once it has been converted, so only the
                         // converted text stays in the folder.
                         File.Delete(cf);
@@ -142,7 +142,7 @@ namespace FileUtilityDLL
                 }
             }
             
-            wordDoc.Quit(ref docvar, ref missing, ref missing);
+            wordApp.Quit(ref saveChanges, ref missing, ref missing);
         }
 
         #endregion
@@ -158,7 +158,7 @@ namespace FileUtilityDLL
             {
                 // Names are lowercased so the lowercase upload patterns "tlf*" and "gcc*-t.txt"
                 // match them.
-                localFile = localFile = Path.GetFileName(cf).ToLower();
+                localFile = Path.GetFileName(cf).ToLower();
                 // Copy does not overwrite; a file of the same name left over in the staging folder
                 // makes this throw.
                 File.Copy(cf, toPath + "\\" + localFile);
