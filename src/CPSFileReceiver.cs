@@ -10,7 +10,7 @@ namespace FileUtilityDLL
     /// </summary>
     public class CPSFileReceiver
     {
-        #region Propreties
+        #region Properties
 
         string hostName;
         string userName;
@@ -53,11 +53,11 @@ namespace FileUtilityDLL
 
         #endregion
 
-        #region GetCCPSFiles
+        #region GetCPSFiles
         private void GetCPSFiles()
         {
             CreateBatchFile(this.hostName, this.userName, this.userPassword, this.CPSremotepath, _localDir, _file_name);
-            CMDSendFiles();
+            CMDGetFiles();
             // The script holds the password, so it is deleted once ftp has ended.
             File.Delete(_localDir + "\\FTPScript.bat");
         }
@@ -104,7 +104,7 @@ namespace FileUtilityDLL
         #endregion
 
         #region CMDGetFiles
-        private void CMDSendFiles()
+        private void CMDGetFiles()
         {
             ProcessStartInfo processStartInfo = new ProcessStartInfo("cmd.exe");
             processStartInfo.UseShellExecute = false;

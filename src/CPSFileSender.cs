@@ -10,7 +10,7 @@ namespace FileUtilityDLL
     /// </summary>
     public class CPSFileSender
     {
-        #region Propreties
+        #region Properties
 
         string hostName;
         string userName;
@@ -81,7 +81,7 @@ namespace FileUtilityDLL
         }
         #endregion
 
-        #region CMDGetFiles
+        #region CMDSendFiles
         private void CMDSendFiles()
         {
             ProcessStartInfo processStartInfo = new ProcessStartInfo("cmd.exe");

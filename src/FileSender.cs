@@ -11,7 +11,7 @@ namespace FileUtilityDLL
     /// </summary>
     public class FileSender
     {
-        #region Propreties
+        #region Properties
 
         string hostName;
         string userName;
@@ -72,7 +72,7 @@ namespace FileUtilityDLL
         }
         #endregion
 
-        #region Prepr
+        #region PrepareGCCFiles
 
         private void PrepareGCCFiles()
         {
@@ -206,7 +206,7 @@ namespace FileUtilityDLL
 
         #endregion
 
-        #region CMGetFiles
+        #region CMDSendFiles
 
         private void CMDSendFiles(string pLocalPath)
         {

@@ -9,7 +9,7 @@ namespace FileUtilityDLL
     /// </summary>
     public class TerminalFileSender
     {
-        #region Propreties
+        #region Properties
 
         string hostName;
         string userName;
@@ -89,7 +89,7 @@ namespace FileUtilityDLL
 
         #endregion
 
-        #region CMGetFiles
+        #region CMDSendFiles
 
         private void CMDSendFiles(string pLocalPath)
         {
