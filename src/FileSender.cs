@@ -114,7 +114,6 @@ namespace FileUtilityDLL
                 // selects.
                 textFileName = Constants.GCCTempDir + "\\" + fileName.Substring(0, fileName.Length - 4).ToLower() + "-t.txt";
                 rtfFileName = cf;
-                doc = null;
                 
                 try
                 {                    
